@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    public class HostTests
+    {
+        const string Values = " CH_DE_Fahrbahn_V2020 73f800fe7c654f7a99c909f6eff9653e 13.0.613.0";
+        const string Output = "GetLogicalNames" + Values + "\nGetInputParameters" + Values + "\nGetOutputParameters" + Values + "\nDraw" + Values + "\n";
+
+        // A new folder holding Host.exe, the plug-in's DLL and the template, as the host's folder would.
+        static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            foreach (string file in new string[] { "Host.exe", "CH_DE_Fahrbahn_V2020.dll", "ProxyDllTemplate.tpl" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file));
+            return folder;
+        }
+
+        // Runs Host.exe under mono as a new process; returns its standard output, or its error output when it fails.
+        static string Run(string folder, out int exitCode)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "Host.exe");
+            start.WorkingDirectory = folder;
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                string error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                exitCode = process.ExitCode;
+                return exitCode == 0 ? output : error;
+            }
+        }
+
+        static string Run(string folder)
+        {
+            int exitCode;
+            string output = Run(folder, out exitCode);
+            Assert.Equal(0, exitCode);
+            return output;
+        }
+
+        [Fact]
+        public void HostCallsTheFourMethodsThroughTheCompiledProxy()
+        {
+            string folder = NewFolder();
+            Assert.Equal(Output, Run(folder));
+            Assert.True(File.Exists(Path.Combine(folder, "73f800fe7c654f7a99c909f6eff9653e_Proxy.dll")));
+        }
+    }
+}
