@@ -53,5 +53,37 @@ namespace Tests
             Assert.Equal(Output, Run(folder));
             Assert.True(File.Exists(Path.Combine(folder, "73f800fe7c654f7a99c909f6eff9653e_Proxy.dll")));
         }
+    
+
+        [Fact]
+        public void ProxyIsRebuiltOnlyWhenTheTemplateIsNewer()
+        {
+            string folder = NewFolder();
+            Run(folder);
+            string template = Path.Combine(folder, "ProxyDllTemplate.tpl");
+            DateTime built = File.GetLastWriteTime(Path.Combine(folder, "73f800fe7c654f7a99c909f6eff9653e_Proxy.dll"));
+            File.WriteAllText(template, File.ReadAllText(template).Replace("%Version_Proxy%", "%Version_Proxy% changed"));
+            File.SetLastWriteTime(template, built.AddMinutes(-1));
+            Assert.Equal(Output, Run(folder));
+            File.SetLastWriteTime(template, built.AddMinutes(1));
+            Assert.Equal(Output.Replace("\n", " changed\n"), Run(folder));
+        }
+
+        [Fact]
+        public void FailedCompileLeavesNoProxyAndTheNextRunRebuildsIt()
+        {
+            string folder = NewFolder();
+            Run(folder);
+            string template = Path.Combine(folder, "ProxyDllTemplate.tpl");
+            string good = File.ReadAllText(template);
+            File.WriteAllText(template, good + "not C#");
+            File.SetLastWriteTime(template, DateTime.Now.AddMinutes(1));
+            int exitCode;
+            Assert.Contains("System.ApplicationException: Failed to compile assembly from source!", Run(folder, out exitCode));
+            Assert.NotEqual(0, exitCode);
+            Assert.False(File.Exists(Path.Combine(folder, "73f800fe7c654f7a99c909f6eff9653e_Proxy.dll")));
+            File.WriteAllText(template, good);
+            Assert.Equal(Output, Run(folder));
+        }
     }
 }
