@@ -8,6 +8,7 @@ namespace Tests
     public class HostTests
     {
         const string Values = " CH_DE_Fahrbahn_V2020 73f800fe7c654f7a99c909f6eff9653e 13.0.613.0";
+        const string ProxyDll = "73f800fe7c654f7a99c909f6eff9653e_Proxy.dll";
         const string Output = "GetLogicalNames" + Values + "\nGetInputParameters" + Values + "\nGetOutputParameters" + Values + "\nDraw" + Values + "\n";
 
         // A new folder holding Host.exe, the plug-in's DLL and the template, as the host's folder would.
@@ -51,9 +52,8 @@ namespace Tests
         {
             string folder = NewFolder();
             Assert.Equal(Output, Run(folder));
-            Assert.True(File.Exists(Path.Combine(folder, "73f800fe7c654f7a99c909f6eff9653e_Proxy.dll")));
+            Assert.True(File.Exists(Path.Combine(folder, ProxyDll)));
         }
-    
 
         [Fact]
         public void ProxyIsRebuiltOnlyWhenTheTemplateIsNewer()
@@ -61,7 +61,7 @@ namespace Tests
             string folder = NewFolder();
             Run(folder);
             string template = Path.Combine(folder, "ProxyDllTemplate.tpl");
-            DateTime built = File.GetLastWriteTime(Path.Combine(folder, "73f800fe7c654f7a99c909f6eff9653e_Proxy.dll"));
+            DateTime built = File.GetLastWriteTime(Path.Combine(folder, ProxyDll));
             File.WriteAllText(template, File.ReadAllText(template).Replace("%Version_Proxy%", "%Version_Proxy% changed"));
             File.SetLastWriteTime(template, built.AddMinutes(-1));
             Assert.Equal(Output, Run(folder));
@@ -81,7 +81,7 @@ namespace Tests
             int exitCode;
             Assert.Contains("System.ApplicationException: Failed to compile assembly from source!", Run(folder, out exitCode));
             Assert.NotEqual(0, exitCode);
-            Assert.False(File.Exists(Path.Combine(folder, "73f800fe7c654f7a99c909f6eff9653e_Proxy.dll")));
+            Assert.False(File.Exists(Path.Combine(folder, ProxyDll)));
             File.WriteAllText(template, good);
             Assert.Equal(Output, Run(folder));
         }
