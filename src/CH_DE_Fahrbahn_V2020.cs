@@ -16,8 +16,8 @@ namespace Subassembly
         static System.Reflection.MethodInfo _GetOutputParametersMethod;
 
         /// <summary>
-        /// Runs once per AppDomain before first use; if it returns early or loading fails, every
-        /// field stays null and each pass-through method then throws NullReferenceException.
+        /// Runs once per AppDomain before first use; if compiling or loading the proxy fails, it
+        /// throws and the type is unusable (TypeInitializationException).
         /// </summary>
         static CH_DE_Fahrbahn_V2020()
         {
@@ -37,15 +37,9 @@ namespace Subassembly
                 if (File.Exists(templateFile))
                 {
                     // Rebuild only when the template is newer than the DLL; an equal timestamp
-                    // keeps the existing DLL.
+                    // keeps the existing DLL, and so does a missing template.
                     if (File.GetLastWriteTime(dllFile) < File.GetLastWriteTime(templateFile))
                         NeedRecompile = true;
-                }
-                else
-                {
-                    // DLL exists but template is gone: nothing can be rebuilt, so the methods are
-                    // not bound either, even though the DLL is present.
-                    return;
                 }
             }
             if (NeedRecompile)
@@ -82,7 +76,7 @@ namespace Subassembly
             {
                 Assembly assembly = Assembly.LoadFrom(dllFile);
                 // Passing true throws TypeLoadException if the name is absent; the catch below
-                // then leaves all members null.
+                // then throws it on with the cause.
                 Type type = assembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.CH_DE_Fahrbahn_V2020", true);
                 // GetMethod returns null, without throwing, when a name is missing, so only that
                 // pass-through fails later.
@@ -93,8 +87,9 @@ namespace Subassembly
 
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new ApplicationException("Failed to load the proxy assembly!", ex);
             }
         }
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)

@@ -53,6 +53,9 @@ namespace Tests
             string folder = NewFolder();
             Assert.Equal(Output, Run(folder));
             Assert.True(File.Exists(Path.Combine(folder, ProxyDll)));
+            // Without the template the DLL already built is still loaded.
+            File.Delete(Path.Combine(folder, "ProxyDllTemplate.tpl"));
+            Assert.Equal(Output, Run(folder));
         }
 
         [Fact]
