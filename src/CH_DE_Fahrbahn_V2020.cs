@@ -53,12 +53,12 @@ namespace Subassembly
                 strSrcCode = strSrcCode.Replace("%Version_Proxy%", "13.0.613.0");
 
                 string systemWindowsFormsDLL = "System.Windows.Forms.dll";
-                string systemCore = "Microsoft.CSharp.dll";
+                string microsoftCSharpDLL = "Microsoft.CSharp.dll";
                 string systemDLL = "System.dll";
                 string[] assemblies = new string[]
                 {
                     systemWindowsFormsDLL,
-                    systemCore,
+                    microsoftCSharpDLL,
                     systemDLL,
                 };
                 // Delete first so a failed compile leaves no outdated DLL; the next run then sees
